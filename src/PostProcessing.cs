@@ -396,4 +396,25 @@ namespace SciaEngineer.OpenApi.SEN22_0
         public string PosHeader { get; }
         public string[] ValsHeaders { get; }
     }
+
+    /// <summary>
+    /// ResultBlock is one read-only table of a case/element pair: its header and its rows.
+    /// </summary>
+    public struct ResultBlock
+    {
+        public ResultBlock(ResultHeader _Header, List<ResultLine> _Lines)
+        {
+            Header = _Header;
+            Lines = _Lines;
+        }
+
+        public ResultHeader Header { get; }
+        public List<ResultLine> Lines { get; }
+    }
+
+    public enum OutputContent { Default, Extended }
+    public enum OutputLocation { Screen, Txt_file }
+    public enum ResultsFor { Elem_0D, Elem_1D, Elem_2D }
+    public enum ResultsType { InternalForces, Deformations }
+    public enum ResultsCase { Loadcase, Combination }
 }
