@@ -229,7 +229,7 @@ namespace SciaEngineer.OpenApi.SEN22_0
                     double[] valsarr = new double[MagCount];
                     for (int imag = 0; imag < MagCount; imag++)
                     {
-                        valsarr[imag] = Res.GetValue(imag, isec);
+                        valsarr[imag] = Res.GetValue(imag, isec, ilayer);
                     }
                     lines.Add(new ResultLine(ResKey.EntityName, loadname, MinMax, Positions[isec], valsarr));
                 }
@@ -339,7 +339,7 @@ namespace SciaEngineer.OpenApi.SEN22_0
                         sw.Write(fmt1, isec);
                         for (int imag = 0; imag < MagCount; imag++)
                         {
-                            dValue = Res.GetValue(imag, isec);
+                            dValue = Res.GetValue(imag, isec, ilayer);
                             // Values above 9e20 are shown as "N/A" instead of a number. The check
                             // is made on the raw value, before scaling.
                             sw.Write(dValue > 9e20 ? string.Format(fmt2, "N/A") : string.Format(fmt3, dValue * fmt_multiply));

@@ -94,8 +94,8 @@ namespace SCIA.OpenAPI
                     // A row of the open result: its position before the ':' and its values after it.
                     string[] parts = line.Split(':');
                     double[] vals = Numbers(parts[1]);
-                    if (current == null || vals.Length != current.Magnitudes.Length)
-                        throw new FormatException($"{path}:{lineNo}: a row needs an open Result and one value per magnitude");
+                    if (current == null || vals.Length != current.Magnitudes.Length * current.Layers)
+                        throw new FormatException($"{path}:{lineNo}: a row needs an open Result and one value per magnitude and layer");
                     current.Rows.Add((Numbers(parts[0]), vals));
                     continue;
                 }
@@ -151,7 +151,7 @@ namespace SCIA.OpenAPI.Results
 
     /// <summary>
     /// One stored result: its magnitude names and its rows, each a position and one value per
-    /// magnitude.
+    /// magnitude and layer, layer after layer.
     /// </summary>
     public class Result
     {
@@ -183,7 +183,7 @@ namespace SCIA.OpenAPI.Results
         public int GetMeshElementCount() => Rows.Count;
         public int GetSectionCount() => Rows.Count;
         public double GetSectionPosX(int i) => Rows[i].Pos[0];
-        public double GetValue(int magnitude, int section) => Rows[section].Vals[magnitude];
+        public double GetValue(int magnitude, int section, int layer) => Rows[section].Vals[layer * Magnitudes.Length + magnitude];
     }
 
     public class ResultsAPI

@@ -66,6 +66,11 @@ namespace SciaEngineer.OpenApi.SEN22_0.Tests
             string p = Project("StructuralLoadCase LC1\nStructuralCurveMember B1\nResult LC1 B1 DISPLACEMENT_LINEAR_REACT 1 ux uz dx\n1.5 : 0.0042 1e21 7\n");
             Assert.Contains("  Elem            ux            uz   Location\n     0         4.200           N/A   (1.500)\n",
                 Run(p, "Extended", "Screen", "Elem_1D", "Deformations", "Loadcase"));
+
+            p = Project("StructuralLoadCase LC1\nStructuralSurfaceMember S1\nResult LC1 S1 S 2 mx\n0 0 0 : 10000 20000\n");
+            Assert.EndsWith("layer Max mx\n  Elem            mx   Location\n     0          1.00   (0.000,0.000,0.000)\n"
+                + "layer Min mx\n  Elem            mx   Location\n     0          2.00   (0.000,0.000,0.000)\n\n",
+                Run(p, "Extended", "Screen", "Elem_2D", "InternalForces", "Loadcase"));
         }
 
         [Fact]
@@ -83,12 +88,12 @@ namespace SciaEngineer.OpenApi.SEN22_0.Tests
         public void ResultBlocks_keep_value_names_rows_layers_and_positions()
         {
             string p = Project("StructuralLoadCase LC1\nStructuralPointSupport Sn1\nStructuralCurveMember B1\nStructuralSurfaceMember S1\n"
-                + "Result LC1 S1 S 2 mx my\n1.25 0 3.5 : 10 20\n2 1 0 : 30 40\n"
+                + "Result LC1 S1 S 2 mx my\n1.25 0 3.5 : 10 20 11 21\n2 1 0 : 30 40 31 41\n"
                 + "Result LC1 B1 PIN_FORCE_AT_END 1 N dx\n3 : 5 1\nResult LC1 Sn1 REACTION 1 Rx Rz\n : 6 7\n");
 
             Run(p, "Default", "Screen", "Elem_2D", "InternalForces", "Loadcase");
             Assert.Equal(new[] { "mx", "my" }, Assert.Single(gvResults.ResultBlocks).Header.ValsHeaders);
-            Assert.Equal(new[] { "S1 LC1 Max mx (1.250,0.000,3.500) 10 20", "S1 LC1 Max mx (2.000,1.000,0.000) 30 40", "S1 LC1 Min mx (1.250,0.000,3.500) 10 20", "S1 LC1 Min mx (2.000,1.000,0.000) 30 40" }, Rows());
+            Assert.Equal(new[] { "S1 LC1 Max mx (1.250,0.000,3.500) 10 20", "S1 LC1 Max mx (2.000,1.000,0.000) 30 40", "S1 LC1 Min mx (1.250,0.000,3.500) 11 21", "S1 LC1 Min mx (2.000,1.000,0.000) 31 41" }, Rows());
 
             Run(p, "Default", "Screen", "Elem_1D", "InternalForces", "Loadcase");
             Assert.Equal(new[] { "N" }, Assert.Single(gvResults.ResultBlocks).Header.ValsHeaders);
