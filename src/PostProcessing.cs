@@ -152,8 +152,8 @@ namespace SciaEngineer.OpenApi.SEN22_0
         }
 
         /// <summary>
-        /// This list grows with every OutputResults call. The shown code never clears it, so blocks
-        /// from earlier calls stay in it.
+        /// This list grows with every OutputResults call. Nothing here clears it, so blocks from
+        /// earlier calls stay in it.
         /// </summary>
         public static List<ResultBlock> ResultBlocks = new List<ResultBlock>();
         /// <summary>
